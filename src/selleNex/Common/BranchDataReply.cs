@@ -1,37 +1,37 @@
 namespace selleNex.Common
 {
 	/// <summary>
-	/// Holds public fields, not properties, so code that binds to properties skips them. Strings
+	/// Every member is an auto-property, so RestApi's parser fills each one by exact name. Strings
 	/// start null and numbers start at zero.
 	/// </summary>
 	public class BranchDataReply
 	{
-		public string BranchKey;
-		public string Longname;
-		public string Name1;
-		public string Name2;
-		public string Name3;
-		public string BranchType;
-		public long PAC;
-		public string CountryCode;
-		public string ProvinceCode;
-		public string PostalCode;
-		public string City;
-		public string Street;
-		public string StreetNumber;
-		public string OpeningHourFormatted;
-		public string Phone;
-		public string Mobile;
-		public string Email;
+		public string BranchKey { get; set; }
+		public string Longname { get; set; }
+		public string Name1 { get; set; }
+		public string Name2 { get; set; }
+		public string Name3 { get; set; }
+		public string BranchType { get; set; }
+		public long PAC { get; set; }
+		public string CountryCode { get; set; }
+		public string ProvinceCode { get; set; }
+		public string PostalCode { get; set; }
+		public string City { get; set; }
+		public string Street { get; set; }
+		public string StreetNumber { get; set; }
+		public string OpeningHourFormatted { get; set; }
+		public string Phone { get; set; }
+		public string Mobile { get; set; }
+		public string Email { get; set; }
 		/// <summary>
 		/// An unset reply keeps 0 here, which is indistinguishable by value from a real coordinate
 		/// of 0,0.
 		/// </summary>
-		public double Longitude;
-		public double Latitude;
-		public string BranchNumber;
-		public string AirlineDistance;
-		public string BranchDataXml;
+		public double Longitude { get; set; }
+		public double Latitude { get; set; }
+		public string BranchNumber { get; set; }
+		public string AirlineDistance { get; set; }
+		public string BranchDataXml { get; set; }
 
 		public BranchDataReply()
 		{

@@ -3,8 +3,8 @@ using System;
 namespace selleNex.Common
 {
 	/// <summary>
-	/// When this is filled by RestApi's parser, only its string and int properties are set. The
-	/// long and DateTime? properties keep their default values.
+	/// When this is filled by RestApi's parser, only its string, int and long properties are set.
+	/// The DateTime? property keeps its default value.
 	/// </summary>
 	public class NumberRangeReply
 	{

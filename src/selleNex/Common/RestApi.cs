@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Json;
 using System.IO;
 using System.Net;
@@ -13,6 +14,8 @@ namespace selleNex.Common
     {
         private static readonly Type StringType = typeof(string);
         private static readonly Type IntType = typeof(int);
+        private static readonly Type LongType = typeof(long);
+        private static readonly Type DoubleType = typeof(double);
         
         public static List<T> GetList<T>(Uri uri) where T : class
         {
@@ -161,9 +164,9 @@ namespace selleNex.Common
         }
 
         /// <summary>
-        /// Needs a public parameterless constructor on T. Only string and int properties are
-        /// filled, matched by exact property name. Every other property keeps its default value. A
-        /// value that is an object or array fails the JsonPrimitive cast.
+        /// Needs a public parameterless constructor on T. Only string, int, long and double
+        /// properties are filled, matched by exact property name. Every other property keeps its
+        /// default value. A value that is an object or array fails the JsonPrimitive cast.
         /// </summary>
         private static T ParseJsonObject<T>(JsonValue jsonObject, IEnumerable<PropertyInfo> properties) where T : class
         {
@@ -180,6 +183,13 @@ namespace selleNex.Common
                     {
                     	var jsonPrimitive = (JsonPrimitive)jsonValue;
                         propertyInfo.SetValue(result, jsonPrimitive.Value, null);
+                    }
+                    else if (propertyInfo.PropertyType == LongType || propertyInfo.PropertyType == DoubleType)
+                    {
+                        // A JSON number arrives as an int, a long or a double, so it is widened to
+                        // the property's type.
+                        var jsonPrimitive = (JsonPrimitive)jsonValue;
+                        propertyInfo.SetValue(result, Convert.ChangeType(jsonPrimitive.Value, propertyInfo.PropertyType, CultureInfo.InvariantCulture), null);
                     }
                 }
             }

@@ -13,8 +13,8 @@ namespace selleNex.Utilities
         }
 
         /// <summary>
-        /// Cuts the last three characters, which are the trailing comma and a two-character
-        /// newline. An empty list makes Substring throw.
+        /// Cuts the trailing comma and newline after the last item. An empty list makes Substring
+        /// throw.
         /// </summary>
         public static string SerializeToJSON(ArrayList obj, int tab)
         {
@@ -25,7 +25,7 @@ namespace selleNex.Utilities
                 ans += SerializeToJSON(o, tab + 1) + ',' + Environment.NewLine;
             }
 
-            return ans.Substring(0, ans.Length - 3) + Environment.NewLine;
+            return ans.Substring(0, ans.Length - 1 - Environment.NewLine.Length) + Environment.NewLine;
 
         }
 
