@@ -56,13 +56,13 @@ namespace System.Json {
         }
 
         /// <summary>
-        /// Gives null for null, and a JsonPrimitive for a string, a bool or a number.
+        /// Gives null for null, and a JsonPrimitive for a string, a bool or an int.
         /// </summary>
         public static JsonValue ToJsonValue (object value)
         {
             if (value == null)
                 return null;
-            if (value is string || value is bool || value is int || value is long || value is double || value is decimal)
+            if (value is string || value is bool || value is int)
                 return new JsonPrimitive (value);
             throw new ArgumentException ("Not a JSON value: " + value.GetType ().Name, "value");
         }
