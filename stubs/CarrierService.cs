@@ -21,6 +21,7 @@ namespace Stubs
         readonly HttpListener listener = new HttpListener();
         readonly JavaScriptSerializer json = new JavaScriptSerializer();
         readonly string basePath;
+        readonly List<Dictionary<string, object>> branches;
         readonly Dictionary<int, string> shipments = new Dictionary<int, string>();
         readonly Dictionary<string, int> pickups = new Dictionary<string, int>();
         int lastColloID;
@@ -29,6 +30,7 @@ namespace Stubs
         public CarrierService(string prefix)
         {
             basePath = new Uri(prefix).AbsolutePath;
+            branches = json.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "branches.json")));
             listener.Prefixes.Add(prefix);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
@@ -175,10 +177,7 @@ namespace Stubs
                                 RequestString = query } };
                         }
                     case "Carrier/BranchData":
-                        {
-                            var branches = json.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "branches.json")));
-                            return branches.Where(b => (string)b["CountryCode"] == q["countryID"]).ToList();
-                        }
+                        return branches.Where(b => (string)b["CountryCode"] == q["countryID"]).ToList();
                     default:
                         throw new InvalidOperationException("Unknown route GET " + route);
                 }

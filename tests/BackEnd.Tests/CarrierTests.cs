@@ -50,7 +50,7 @@ namespace BackEnd.Tests
             return SqlHost.Program.Rows(SqlHost.Program.FindFunction(function), values);
         }
 
-        static SqlXml Xml(string text)
+        public static SqlXml Xml(string text)
         {
             return new SqlXml(XmlReader.Create(new StringReader(text)));
         }

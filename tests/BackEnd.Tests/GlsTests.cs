@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlTypes;
 using System.IO;
 using System.Net;
 using System.Xml;
@@ -23,7 +22,7 @@ namespace BackEnd.Tests
             XmlDocument reply;
             using (new GlsUnibox(IPAddress.Loopback, port))
             {
-                reply = new XmlDocument { InnerXml = Communicator.Proceed(new SqlXml(XmlReader.Create(new StringReader(Shipment))), export, "127.0.0.1", port, log).Value };
+                reply = new XmlDocument { InnerXml = Communicator.Proceed(CarrierTests.Xml(Shipment), export, "127.0.0.1", port, log).Value };
             }
 
             var collos = reply.SelectNodes("/ColloList/Collo");
@@ -52,7 +51,7 @@ namespace BackEnd.Tests
             }
 
             Assert.False(Communicator.ProceedExport("\\\\\\\\\\GLS\\\\\\\\\\T8700:DE|/////GLS/////", "127.0.0.1", port, null));
-            Assert.Equal("<ColloList />", Communicator.Proceed(new SqlXml(XmlReader.Create(new StringReader(Shipment))), false, "127.0.0.1", port, null).Value);
+            Assert.Equal("<ColloList />", Communicator.Proceed(CarrierTests.Xml(Shipment), false, "127.0.0.1", port, null).Value);
         }
     }
 }
