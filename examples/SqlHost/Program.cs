@@ -27,21 +27,30 @@ namespace SqlHost
                 return 2;
             }
 
-            if (string.IsNullOrEmpty(Attribute(function).FillRowMethodName))
+            try
             {
-                Console.WriteLine(Text(function.Invoke(null, values)));
+                if (string.IsNullOrEmpty(Attribute(function).FillRowMethodName))
+                {
+                    Console.WriteLine(Text(function.Invoke(null, values)));
+                    return 0;
+                }
+
+                foreach (var row in Rows(function, values))
+                {
+                    foreach (var column in row)
+                    {
+                        Console.WriteLine(column.Key + ": " + column.Value);
+                    }
+                    Console.WriteLine();
+                }
                 return 0;
             }
-
-            foreach (var row in Rows(function, values))
+            catch (TargetInvocationException e)
             {
-                foreach (var column in row)
-                {
-                    Console.WriteLine(column.Key + ": " + column.Value);
-                }
-                Console.WriteLine();
+                // SQL Server ends the statement with an error when the function throws.
+                Console.Error.WriteLine("error: " + e.InnerException.Message);
+                return 1;
             }
-            return 0;
         }
 
         public static MethodInfo FindFunction(string name)

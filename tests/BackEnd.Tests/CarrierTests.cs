@@ -4,6 +4,7 @@ using System.Data.SqlTypes;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Xml;
 using Stubs;
 using Xunit;
@@ -150,7 +151,9 @@ namespace BackEnd.Tests
             Assert.Equal(13.3888, double.Parse(rows[0]["Longitude"]));
             Assert.Equal(52.517, double.Parse(rows[0]["Latitude"]));
             Assert.Contains("DE-10115-01", rows[0]["BranchDataXml"]);
-            Assert.Empty(Rows("GetBranchDataByCountry", url, "", 1, 2, "DE", false, null));
+
+            var error = Assert.Throws<TargetInvocationException>(() => Rows("GetBranchDataByCountry", url, "", 1, 2, "DE", false, null));
+            Assert.Equal("System.ArgumentException: carrierName is empty", error.InnerException.Message);
         }
     }
 }

@@ -56,6 +56,35 @@ namespace BackEnd.Tests
             Assert.Equal("Wien", reader.MaterializeRow<Branch>().Name);
         }
 
+        public enum Kind { Parcel, Pallet }
+
+        public class Package
+        {
+            public Guid ID { get; set; }
+            public short Count { get; set; }
+            public byte Flags { get; set; }
+            public Kind? Type { get; set; }
+        }
+
+        [Fact]
+        public void MaterializeParsesGuidShortByteAndEnumColumns()
+        {
+            var id = Guid.NewGuid();
+            var table = new DataTable();
+            table.Columns.Add("ID", typeof(Guid));
+            table.Columns.Add("Count", typeof(short));
+            table.Columns.Add("Flags", typeof(byte));
+            table.Columns.Add("Type", typeof(int));
+            table.Rows.Add(id, (short)-3, (byte)200, 1);
+
+            var package = table.CreateDataReader().MaterializeFirst<Package>();
+
+            Assert.Equal(id, package.ID);
+            Assert.Equal(-3, package.Count);
+            Assert.Equal(200, package.Flags);
+            Assert.Equal(Kind.Pallet, package.Type);
+        }
+
         [Fact]
         public void CreateConnectionUsesTheConfiguredProvider()
         {

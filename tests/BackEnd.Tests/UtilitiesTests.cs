@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
+using System.Globalization;
+using System.Json;
 using System.Net;
 using System.Net.Security;
+using System.Threading;
 using selleNex.Utilities;
 using Xunit;
 
@@ -40,6 +43,45 @@ namespace BackEnd.Tests
                 + "\"Main\": \t{\n\t\"Name\": \"x\",\n\t\"Qty\": 1\n\t},\n"
                 + "\"Items\": \n[\n\t{\n\t\"Name\": \"y\",\n\t\"Qty\": 2\n\t},\n\t{\n\t\"Name\": \"z\",\n\t\"Qty\": 3\n\t}\n]\n}").Replace("\n", Environment.NewLine);
             Assert.Equal(expected, Serializer.SerializeToJSON(order));
+        }
+
+        public enum Kind { Parcel, Pallet }
+
+        public class Note
+        {
+            public string Text;
+            public bool? Ok;
+            public decimal? Weight;
+            public DateTime? Sent;
+            public Kind? Type;
+            public Item Main;
+            public ArrayList Items;
+        }
+
+        [Fact]
+        public void SerializeToJSONGivesJsonThatParsesBack()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var sent = new DateTime(2024, 1, 2, 3, 4, 5);
+                var note = new Note { Text = "say \"hi\"\\\n", Ok = true, Weight = 2.5m, Sent = sent, Type = Kind.Pallet, Items = new ArrayList() };
+
+                var json = JsonValue.Parse(Serializer.SerializeToJSON(note));
+
+                Assert.Equal(note.Text, ((JsonPrimitive)json["Text"]).Value);
+                Assert.Equal(true, ((JsonPrimitive)json["Ok"]).Value);
+                Assert.Equal(2.5, ((JsonPrimitive)json["Weight"]).Value);
+                Assert.Equal(sent.ToString(), ((JsonPrimitive)json["Sent"]).Value);
+                Assert.Equal("Pallet", ((JsonPrimitive)json["Type"]).Value);
+                Assert.Null(json["Main"]);
+                Assert.Empty((JsonArray)json["Items"]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -611,7 +611,7 @@ namespace selleNex.Common
 
 		/// <summary>
 		/// Lists carrier branches for a country. countryID is a string, and its ToString call
-		/// throws when it is null, which turns into an empty result.
+		/// throws when it is null, which turns into a SQL error.
 		/// </summary>
 		[SqlFunction(FillRowMethodName = "FillBranchDataResultRow", TableDefinition = BranchDataResultDefinition)]
 
@@ -704,19 +704,20 @@ namespace selleNex.Common
 		}
 
 		/// <summary>
-		/// Both branches return an empty list, so a failed branch lookup cannot be told apart from
-		/// a country with no branches.
+		/// Branch rows have no severity column, so a failed lookup is rethrown as a SQL error
+		/// rather than returned as an empty list, which would look like a country with no
+		/// branches. For a WebApiException, the server-side type and message are reported.
 		/// </summary>
 		private static List<BranchDataReply> BuildUnhandledBranchDataExceptionResult(Exception e)
 		{
 			var wae = e as WebApiException;
 			if (wae != null)
 			{
-				return new List<BranchDataReply>();
+				throw new Exception(wae.Error.ExceptionType + ": " + wae.Error.ExceptionMessage, e);
 			}
 			else
 			{
-				return new List<BranchDataReply>();
+				throw new Exception(e.GetType().Name + ": " + e.Message, e);
 			}
 		}
 

@@ -36,8 +36,9 @@ namespace selleNex.Common
                     var responseString = ReadResponseString(response);
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
+                        var statusException = new Exception(response.StatusDescription + "\n" + responseString);
                         response.Close();
-                        throw new Exception(response.StatusDescription + "\n" + responseString);
+                        throw statusException;
                     }
                     var retval = ParseJsonList<T>(responseString);
                     response.Close();
@@ -76,8 +77,9 @@ namespace selleNex.Common
                     var responseString = ReadResponseString(response);
                     if (response.StatusCode != HttpStatusCode.OK)
                     {
+                        var statusException = new Exception(response.StatusDescription + "\n" + responseString);
                         response.Close();
-                        throw new Exception(response.StatusDescription + "\n" + responseString);
+                        throw statusException;
                     }
                     var retval = ParseJsonObject<T>(responseString);
                     response.Close();

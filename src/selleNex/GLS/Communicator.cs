@@ -63,7 +63,7 @@ namespace selleNex.GLS
             {
                 if (sw != null)
                 {
-                    sw.Write("Start: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff", CultureInfo.InvariantCulture) + "\r\n");
+                    sw.Write("Start: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "\r\n");
                     sw.Flush();
                     sw.Write("Data: " + data + "\r\n");
                     sw.Flush();
@@ -88,7 +88,7 @@ namespace selleNex.GLS
                         stream.Flush();
                         if (sw != null)
                         {
-                            sw.Write("After Write: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff", CultureInfo.InvariantCulture) + "\r\n");
+                            sw.Write("After Write: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "\r\n");
                             sw.Flush();
                         }
                         
@@ -111,7 +111,7 @@ namespace selleNex.GLS
                     {
                         sw.Write("Data received: " + responseData + "\r\n");
                         sw.Flush();
-                        sw.Write("End: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff", CultureInfo.InvariantCulture) + "\r\n");
+                        sw.Write("End: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "\r\n");
                         sw.Flush();
 
                     }
@@ -128,7 +128,7 @@ namespace selleNex.GLS
             {
                 if (sw != null)
                 {
-                    sw.Write("Exception: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff", CultureInfo.InvariantCulture) + ": " + ex.Message + " \r\n");
+                    sw.Write("Exception: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + ": " + ex.Message + " \r\n");
                     sw.Flush();
                 }
             }
@@ -279,8 +279,9 @@ namespace selleNex.GLS
                         else
                         {
                             // Other keys keep only the first part after the key, so "X:a:b" gives
-                            // "a". A field with no ':' has no second part and throws.
-                            nType.InnerText = param[1] ?? "";
+                            // "a". A field with no ':', as a reply cut off by the timeout can end
+                            // with, gives an empty element.
+                            nType.InnerText = param.Length > 1 ? param[1] ?? "" : "";
                         }
 
 

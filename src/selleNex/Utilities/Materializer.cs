@@ -54,11 +54,11 @@ namespace selleNex.Utilities
 					mapping = customAttr.Name;
 				}
 
-				// The prefix goes only in front of the whole string. For example, prefix "A_" with
-				// mapping "X,Y" gives parts "A_X" and "Y".
+				// The prefix goes in front of every part. For example, prefix "A_" with mapping "X,Y"
+				// gives parts "A_X" and "A_Y".
 				if (!string.IsNullOrEmpty(AliasPrefix))
 				{
-					mapping = AliasPrefix + mapping;
+					mapping = string.Join(",", mapping.Split(',').Select(x => AliasPrefix + x.Trim()));
 				}
 
 				MappingCollection.Add(new PropertyInfoMapping(pi, mapping));
@@ -138,6 +138,10 @@ namespace selleNex.Utilities
 					else if (tp == typeof(long)) objVal = long.Parse(mapped[0]);
 					else if (tp == typeof(float)) objVal = float.Parse(mapped[0]);
 					else if (tp == typeof(DateTime) && mapped.Length == 1) objVal = DateTime.Parse(mapped[0]);
+					else if (tp == typeof(Guid)) objVal = Guid.Parse(mapped[0]);
+					else if (tp == typeof(short)) objVal = short.Parse(mapped[0]);
+					else if (tp == typeof(byte)) objVal = byte.Parse(mapped[0]);
+					else if (tp.IsEnum) objVal = Enum.Parse(tp, mapped[0]);
 
 					if (objVal != null) fieldCount++;
 					mapping.PropertyInfo.SetValue(randAns, objVal, null);

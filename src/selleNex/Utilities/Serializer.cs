@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Globalization;
+using System.Json;
 using System.Reflection;
 
 namespace selleNex.Utilities
@@ -13,8 +15,8 @@ namespace selleNex.Utilities
         }
 
         /// <summary>
-        /// Cuts the trailing comma and newline after the last item. An empty list makes Substring
-        /// throw.
+        /// Cuts the trailing comma and newline after the last item. An empty list gives an empty
+        /// string.
         /// </summary>
         public static string SerializeToJSON(ArrayList obj, int tab)
         {
@@ -25,7 +27,7 @@ namespace selleNex.Utilities
                 ans += SerializeToJSON(o, tab + 1) + ',' + Environment.NewLine;
             }
 
-            return ans.Substring(0, ans.Length - 1 - Environment.NewLine.Length) + Environment.NewLine;
+            return ans.Length == 0 ? ans : ans.Substring(0, ans.Length - 1 - Environment.NewLine.Length) + Environment.NewLine;
 
         }
 
@@ -66,20 +68,26 @@ namespace selleNex.Utilities
                 if (fi.FieldType.Name == "String")
                 {
                     ans += tabs + "\"" + fi.Name + "\"";
-                    ans += ": \"" + tp.GetField(fi.Name).GetValue(obj) + "\"";
+                    // Quotes, backslashes and control characters are escaped, and null gives "".
+                    ans += ": " + JsonValue.ToJsonValue((string)tp.GetField(fi.Name).GetValue(obj) ?? "");
 
                     if (fieldCounter < fields) ans += ",";
 
                     ans += Environment.NewLine;
                 }
                 else if (fi.FieldType.Name == "Int32" || fi.FieldType.Name == "Nullable`1")
-                {// Nullable`1 is interpreted as enum
-                    // Null is written bare, and other values are written without quotes.
+                {// Nullable`1 holds an enum, a bool, a date or a number
+                    // Null is written bare, numbers without quotes in the invariant culture, bools
+                    // as true or false, and other values as quoted strings.
                     ans += tabs + "\"" + fi.Name + "\"";
+                    var value = tp.GetField(fi.Name).GetValue(obj);
+                    var code = value is Enum ? TypeCode.String : Convert.GetTypeCode(value);
 
-                    if (tp.GetField(fi.Name).GetValue(obj) != null)
-                        ans += ": " + tp.GetField(fi.Name).GetValue(obj);
-                    else ans += ": null";
+                    if (value == null) ans += ": null";
+                    else if (value is bool) ans += ": " + JsonValue.ToJsonValue(value);
+                    else if (code >= TypeCode.SByte && code <= TypeCode.Decimal)
+                        ans += ": " + Convert.ToString(value, CultureInfo.InvariantCulture);
+                    else ans += ": " + JsonValue.ToJsonValue(value.ToString());
 
                     if (fieldCounter < fields) ans += ",";
 
@@ -107,17 +115,17 @@ namespace selleNex.Utilities
                 }
                 else if (fi.FieldType.IsClass && fi.FieldType.Name != "DateTime")
                 {
-                    // Nested objects are written without leading indentation.
+                    // Nested objects are written without leading indentation, and null as null.
                     ans += "\"" + fi.Name + "\"";
                     ans += ": ";
-                    ans += SerializeToJSON(tp.GetField(fi.Name).GetValue(obj), tab + 1);
+                    ans += tp.GetField(fi.Name).GetValue(obj) != null ? SerializeToJSON(tp.GetField(fi.Name).GetValue(obj), tab + 1) : "null";
 
                     if (fieldCounter < fields) ans += "," + Environment.NewLine;
                 }
                 else if (fi.FieldType.IsPrimitive)
                 {
                     ans += tabs + "\"" + fi.Name + "\"";
-                    ans += ": \"" + tp.GetField(fi.Name).GetValue(obj) + "\"";
+                    ans += ": " + JsonValue.ToJsonValue(tp.GetField(fi.Name).GetValue(obj).ToString());
 
                     if (fieldCounter < fields) ans += ",";
 
