@@ -132,9 +132,7 @@ namespace selleNex.Common
 
 				// The request goes out only after the debug entry has been written, so the log
 				// still shows the query when the service call fails.
-				var result = RestApi.GetList<ColloLabelInfoReply>(builder.Uri);
-
-				return result;
+				return RestApi.GetList<ColloLabelInfoReply>(builder.Uri);
 
 			}
 			catch (Exception e)
@@ -170,9 +168,7 @@ namespace selleNex.Common
 
 				builder.Query = selleNexNewQuery;
 
-				var result = RestApi.GetList<ColloLabelInfoReply>(builder.Uri);
-
-				return result;
+				return RestApi.GetList<ColloLabelInfoReply>(builder.Uri);
 
 			}
 			catch (Exception e)
@@ -343,9 +339,7 @@ namespace selleNex.Common
 						Uri.EscapeDataString(debugFolderPath ?? ""));
 
 				builder.Query = selleNexNewQuery;
-				var result = RestApi.GetList<ShipmentPickupReply>(builder.Uri);
-
-				return result;
+				return RestApi.GetList<ShipmentPickupReply>(builder.Uri);
 			}
 			catch (Exception e)
 			{
@@ -378,9 +372,7 @@ namespace selleNex.Common
 						Uri.EscapeDataString(debugFolderPath ?? ""));
 
 				builder.Query = selleNexNewQuery;
-				var result = RestApi.GetList<ShipmentPickupReply>(builder.Uri);
-
-				return result;
+				return RestApi.GetList<ShipmentPickupReply>(builder.Uri);
 			}
 			catch (Exception e)
 			{
@@ -637,9 +629,7 @@ namespace selleNex.Common
 
 				// RestApi.GetList returns the reply list, which is handed straight to SQL Server
 				// as the row source.
-				var result = RestApi.GetList<BranchDataReply>(builder.Uri);
-
-				return result;
+				return RestApi.GetList<BranchDataReply>(builder.Uri);
 
 			}
 			catch (Exception e)
@@ -743,8 +733,7 @@ namespace selleNex.Common
 						xmlTextReader.XmlResolver = null;
 						// SqlXml reads the whole document while it is being constructed, so
 						// disposing the readers afterwards leaves the result usable.
-						SqlXml result = new SqlXml(xmlTextReader);
-						return result;
+						return new SqlXml(xmlTextReader);
 					}
 				}
 			}

@@ -78,9 +78,7 @@ namespace selleNex.CyletoGeo
             }
 
             // The distance never exceeds the longer length, so the result stays within 0 to 100.
-            double percent = System.Math.Round((1 - ((double)matrix[s1Len, s2Len] / (double)System.Math.Max(s1Len, s2Len))) * 100, 2);
-
-            return percent;
+            return System.Math.Round((1 - ((double)matrix[s1Len, s2Len] / System.Math.Max(s1Len, s2Len))) * 100, 2);
         }
 
         /// <summary>
