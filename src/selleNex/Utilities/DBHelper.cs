@@ -32,7 +32,7 @@ namespace selleNex.Utilities
         {
             // The null prefix means columns must match property or ColumnAttribute names exactly,
             // ignoring case.
-            return reader.MaterializeList<T>((string)null);
+            return reader.MaterializeList<T>(null);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace selleNex.Utilities
         public static List<T> MaterializeList<T>(this IDataReader reader, out int numberOfRecords)
             where T : class
         {
-            return reader.MaterializeList<T>((string)null, out numberOfRecords);
+            return reader.MaterializeList<T>(null, out numberOfRecords);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace selleNex.Utilities
         public static T MaterializeFirst<T>(this IDataReader reader)
             where T : class
         {
-            return reader.MaterializeFirst<T>((string)null);
+            return reader.MaterializeFirst<T>(null);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace selleNex.Utilities
         public static T MaterializeRow<T>(this IDataReader reader)
             where T : class
         {
-            return reader.MaterializeRow<T>((string)null);
+            return reader.MaterializeRow<T>(null);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace selleNex.Utilities
         public static T MaterializeRow<T>(this IDataReader reader, out int numberOfRecords)
             where T : class
         {
-            return reader.MaterializeRow<T>((string)null, out numberOfRecords);
+            return reader.MaterializeRow<T>(null, out numberOfRecords);
         }
 
         /// <summary>
