@@ -129,8 +129,7 @@ namespace selleNex.Common
                 {
                     using (var sr = new StreamReader(responseStream))
                     {
-                        var rtFile = sr.ReadToEnd();
-                        return rtFile;
+                        return sr.ReadToEnd();
                     }
                 }
             }
@@ -206,10 +205,10 @@ namespace selleNex.Common
         {
             if (string.IsNullOrEmpty(s))
                 return null;
-            var objectArray = JsonValue.Parse(s);
-            if (objectArray == null) return null;
-            var propertyInfo = typeof(T).GetProperties();
-            return ParseJsonObject<T>(objectArray, propertyInfo);
+            var jsonObject = JsonValue.Parse(s);
+            if (jsonObject == null) return null;
+            var propertyInfos = typeof(T).GetProperties();
+            return ParseJsonObject<T>(jsonObject, propertyInfos);
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace selleNex.GLS
         static SqlXml ConvertFromGls(string result)
         {
             var doc = new XmlDocument();
-            var myCollo = doc.CreateElement("ColloList");
+            var colloList = doc.CreateElement("ColloList");
 
             // Each segment between the backslash markers becomes one Collo element. Any
             // forward-slash end marker is stripped from the segment as well.
@@ -288,11 +288,11 @@ namespace selleNex.GLS
                         singleCollo.AppendChild(nType);
                     }
                 }
-                myCollo.AppendChild(singleCollo);
+                colloList.AppendChild(singleCollo);
                 collo += 1;
             }
 
-            doc.AppendChild(myCollo);
+            doc.AppendChild(colloList);
 
             var xslt = new XslCompiledTransform();
 			var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "selleNex");
@@ -306,9 +306,7 @@ namespace selleNex.GLS
             // instead of being returned.
             rtXml.Load(writer.BaseStream);
 
-            var returnData = new SqlXml(writer.BaseStream);
-
-            return returnData;
+            return new SqlXml(writer.BaseStream);
         }
     }
 }

@@ -92,7 +92,7 @@ namespace selleNex.Utilities
 
 			var fieldCount = 0;
 
-			var randAns = Activator.CreateInstance(this.Type) as T;
+			var result = Activator.CreateInstance(this.Type) as T;
 
 			// The previous reader's columns pruned the mapping list, so a different reader needs
 			// the full list rebuilt.
@@ -144,7 +144,7 @@ namespace selleNex.Utilities
 					else if (tp.IsEnum) objVal = Enum.Parse(tp, mapped[0]);
 
 					if (objVal != null) fieldCount++;
-					mapping.PropertyInfo.SetValue(randAns, objVal, null);
+					mapping.PropertyInfo.SetValue(result, objVal, null);
 				}
 			}
 
@@ -159,9 +159,9 @@ namespace selleNex.Utilities
 			}
 
 			// A row where nothing was set yields null instead of an empty object.
-			if (fieldCount == 0) randAns = null;
+			if (fieldCount == 0) result = null;
 
-			return randAns;
+			return result;
 		}
 
 		/// <summary>
