@@ -118,7 +118,8 @@ namespace selleNex.Utilities
                     // Nested objects are written without leading indentation, and null as null.
                     ans += "\"" + fi.Name + "\"";
                     ans += ": ";
-                    ans += tp.GetField(fi.Name).GetValue(obj) != null ? SerializeToJSON(tp.GetField(fi.Name).GetValue(obj), tab + 1) : "null";
+                    var nested = tp.GetField(fi.Name).GetValue(obj);
+                    ans += nested != null ? SerializeToJSON(nested, tab + 1) : "null";
 
                     if (fieldCounter < fields) ans += "," + Environment.NewLine;
                 }
