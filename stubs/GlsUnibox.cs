@@ -65,8 +65,8 @@ namespace Stubs
                         // A short silence ends the request as well.
                     }
 
-                    var answer = Answer(request);
-                    stream.Write(Latin1.GetBytes(answer), 0, Latin1.GetByteCount(answer));
+                    var answer = Latin1.GetBytes(Answer(request));
+                    stream.Write(answer, 0, answer.Length);
                 }
             }
         }
